@@ -5,6 +5,7 @@ using System.IO;
 using System;
 using UnityEngine.SceneManagement;
 using Debug = UnityEngine.Debug;
+using Application = UnityEngine.Application;
 
 public class PuzzleManager : MonoBehaviour
 {

@@ -1,0 +1,74 @@
+// The jobs, played through the example's scene and commands; the Open dialog is Mono's real one.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using UnityEngine;
+using Xunit;
+using Application = System.Windows.Forms.Application;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class GameTests
+{
+    static PuzzleManager Manager => GameObject.Find("PuzzleManager").GetComponent<PuzzleManager>();
+
+    // runs the example's commands and returns what they logged
+    static string Run(params string[] commands)
+    {
+        var log = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(log);
+        try
+        {
+            foreach (string command in commands)
+            {
+                Program.Run(command);
+            }
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return log.ToString();
+    }
+
+    static string Picture(int width, int height, ImageFormat format)
+    {
+        string path = Path.Combine(Path.GetTempPath(), "puzzle" + width + "x" + height + "." + format);
+        using (var picture = new Bitmap(width, height))
+        {
+            picture.Save(path, format);
+        }
+        return path;
+    }
+
+    // clicks ChoosePicture and answers the Open dialog with the path and the button
+    static string Choose(string path, string button = "Open")
+    {
+        var timer = new Timer { Interval = 300 };
+        timer.Tick += (sender, e) =>
+        {
+            timer.Stop();
+            List<Control> controls = Controls(Application.OpenForms[0]).ToList();
+            controls.OfType<ComboBox>().First(box => box.Focused).Text = path;
+            controls.OfType<Button>().First(b => b.Text == button).PerformClick();
+        };
+        timer.Start();
+        return Run("click ChoosePicture");
+    }
+
+    static IEnumerable<Control> Controls(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => Controls(c).Prepend(c));
+
+    [Fact]
+    public void LaunchShowsTheStartScreenWithEmptyTexts()
+    {
+        Program.LoadScene();
+        Assert.Equal("StartCanvas \nBackground scale (1, 1, 1)\n", Program.Screen());
+        Assert.Equal(string.Empty, Manager.timeText.text);
+        Assert.Equal(string.Empty, Manager.endText.text);
+    }
+}
