@@ -71,4 +71,35 @@ public class GameTests
         Assert.Equal(string.Empty, Manager.timeText.text);
         Assert.Equal(string.Empty, Manager.endText.text);
     }
+
+    [Fact]
+    public void ChoosePictureCutsItIntoPiecesAndAgainReplacesThem()
+    {
+        Program.LoadScene();
+        Run("type InputFieldW 2", "type InputFieldH 3");
+        Assert.Contains("图片长宽比是：2", Choose(Picture(40, 20, ImageFormat.Png)));
+        string screen = Program.Screen();
+        Assert.Contains("Background scale (1, 1, 0.5)\n", screen);
+        Assert.Contains("Item0 at (-3.33, 1.25) shows (0, 0.5) size (0.33, 0.5)\n", screen);
+        Assert.Contains("Item5 at (3.33, -1.25) shows (0.67, 0) size (0.33, 0.5)\n", screen);
+        Assert.Equal(6, Manager.transform.childCount);
+
+        Run("type InputFieldW 1", "type InputFieldH 2");
+        Choose(Picture(20, 40, ImageFormat.Jpeg));
+        Assert.Contains("Background scale (0.5, 1, 1)\n", Program.Screen());
+        Assert.Equal(new[] { "Item0", "Item1" }, GameObject.FindGameObjectsWithTag("plane").Select(p => p.name));
+        Assert.Equal(2, Manager.transform.childCount);
+    }
+
+    [Fact]
+    public void ChoosePictureLogsACancelledDialogAndAnEmptyField()
+    {
+        Program.LoadScene();
+        Run("type InputFieldW 1", "type InputFieldH 2");
+        Choose(Picture(40, 20, ImageFormat.Png));
+        Assert.Contains("请选择图片", Choose("", "Cancel"));
+        Assert.Equal(40, GameObject.Find("Background").GetComponent<Renderer>().material.mainTexture.width);
+        Run("type InputFieldH");
+        Assert.Contains("请输入碎片数量", Choose("", "Cancel"));
+    }
 }
