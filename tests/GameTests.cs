@@ -63,6 +63,13 @@ public class GameTests
 
     static IEnumerable<Control> Controls(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => Controls(c).Prepend(c));
 
+    static void StartGame(int rows, int columns)
+    {
+        Run("type InputFieldW " + rows, "type InputFieldH " + columns);
+        Choose(Picture(40, 20, ImageFormat.Png));
+        Run("click StartGame");
+    }
+
     [Fact]
     public void LaunchShowsTheStartScreenWithEmptyTexts()
     {
@@ -101,5 +108,30 @@ public class GameTests
         Assert.Equal(40, GameObject.Find("Background").GetComponent<Renderer>().material.mainTexture.width);
         Run("type InputFieldH");
         Assert.Contains("请输入碎片数量", Choose("", "Cancel"));
+    }
+
+    [Fact]
+    public void StartGameScattersDraggablePiecesOnlyAfterAPicture()
+    {
+        Program.LoadScene();
+        Assert.Contains("请先选择图片", Run("click StartGame"));
+        Assert.Equal("StartCanvas \nBackground scale (1, 1, 1)\n", Program.Screen());
+        StartGame(2, 2);
+        Assert.StartsWith("TimeCanvas", Program.Screen());
+        GameObject[] pieces = GameObject.FindGameObjectsWithTag("plane");
+        Assert.Equal(4, pieces.Length);
+        Assert.All(pieces, p => Assert.True(Math.Abs(p.transform.position.x) >= 5 && p.GetComponent<PiecesDrag>()));
+    }
+
+    [Fact]
+    public void TimerShowsTheWholeSecondsPlayed()
+    {
+        Program.LoadScene();
+        StartGame(1, 2);
+        Time.Step(0.6f);
+        Time.Step(0.6f);
+        Assert.Equal("1", Manager.timeText.text);
+        Time.Step(1);
+        Assert.Equal("2", Manager.timeText.text);
     }
 }
