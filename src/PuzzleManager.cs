@@ -66,6 +66,8 @@ public class PuzzleManager : MonoBehaviour
         totalNum = 0;
         timer = 0;
         finishCount = 0;
+        PuzzleManager.Instance.finishCount = 0;
+        Time.timeScale = 1;
         range = new Vector2(0, 0);
         chooseFirst = false;
         gameStart = false;
