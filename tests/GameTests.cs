@@ -14,6 +14,7 @@ using Application = System.Windows.Forms.Application;
 
 public class GameTests
 {
+    const string StartScreen = "StartCanvas \nBackground scale (1, 1, 1)\n";
     static PuzzleManager Manager => GameObject.Find("PuzzleManager").GetComponent<PuzzleManager>();
 
     // runs the example's commands and returns what they logged
@@ -74,7 +75,7 @@ public class GameTests
     public void LaunchShowsTheStartScreenWithEmptyTexts()
     {
         Program.LoadScene();
-        Assert.Equal("StartCanvas \nBackground scale (1, 1, 1)\n", Program.Screen());
+        Assert.Equal(StartScreen, Program.Screen());
         Assert.Equal(string.Empty, Manager.timeText.text);
         Assert.Equal(string.Empty, Manager.endText.text);
     }
@@ -115,7 +116,7 @@ public class GameTests
     {
         Program.LoadScene();
         Assert.Contains("请先选择图片", Run("click StartGame"));
-        Assert.Equal("StartCanvas \nBackground scale (1, 1, 1)\n", Program.Screen());
+        Assert.Equal(StartScreen, Program.Screen());
         StartGame(2, 2);
         Assert.StartsWith("TimeCanvas", Program.Screen());
         GameObject[] pieces = GameObject.FindGameObjectsWithTag("plane");
@@ -133,5 +134,33 @@ public class GameTests
         Assert.Equal("1", Manager.timeText.text);
         Time.Step(1);
         Assert.Equal("2", Manager.timeText.text);
+    }
+
+    [Fact]
+    public void DraggingEveryPieceHomeEndsTheGame()
+    {
+        Program.LoadScene();
+        StartGame(1, 2);
+        Run("drag Item0 -2 0.5");
+        Assert.Contains("Item0 at (-2.5, 0) shows (0, 0) size (0.5, 1) home\n", Program.Screen());
+        Assert.False(GameObject.Find("EndCanvas"));
+        Time.Step(1);
+        Run("drag Item1 2 -0.5");
+        Assert.StartsWith("EndCanvas 游戏结束，用时：1秒\nBackground", Program.Screen());
+    }
+
+    [Fact]
+    public void PieceDroppedAwayFromHomeSaysWhichSideIsOffAndStaysDraggable()
+    {
+        Program.LoadScene();
+        StartGame(1, 2);
+        Assert.Contains("x小", Run("drag Item0 -4 0"));
+        Assert.Contains("x大", Run("drag Item0 -1 0"));
+        Assert.Contains("y小", Run("drag Item0 -2.5 -1.5"));
+        Assert.Contains("y大", Run("drag Item0 -2.5 1.5"));
+        Assert.Contains("Item0 at (-2.5, 1.5) shows (0, 0) size (0.5, 1)\n", Program.Screen());
+        Run("drag Item0 -2.5 0.5");
+        Assert.Contains("Item0 at (-2.5, 0) shows (0, 0) size (0.5, 1) home\n", Program.Screen());
+        Assert.False(GameObject.Find("EndCanvas"));
     }
 }
