@@ -163,4 +163,41 @@ public class GameTests
         Assert.Contains("Item0 at (-2.5, 0) shows (0, 0) size (0.5, 1) home\n", Program.Screen());
         Assert.False(GameObject.Find("EndCanvas"));
     }
+
+    [Fact]
+    public void EscapePausesTheTimerAndCountinueRunsItAgain()
+    {
+        Program.LoadScene();
+        StartGame(1, 2);
+        Time.Step(1);
+        Run("key Escape");
+        Time.Step(2);
+        Assert.StartsWith("TimeCanvas 1\nSetCanvas \nBackground", Program.Screen());
+        Run("click Countinue");
+        Time.Step(1);
+        Assert.StartsWith("TimeCanvas 2\nBackground", Program.Screen());
+    }
+
+    [Fact]
+    public void RestartedGameRunsItsTimerToItsEnd()
+    {
+        Program.LoadScene();
+        StartGame(1, 2);
+        Run("drag Item0 -2.5 0", "drag Item1 2.5 0", "key Escape", "click ReStart");
+        Assert.Equal(StartScreen, Program.Screen());
+        StartGame(1, 2);
+        Time.Step(2);
+        Run("drag Item0 -2.5 0", "drag Item1 2.5 0");
+        Assert.StartsWith("EndCanvas 游戏结束，用时：2秒\nBackground", Program.Screen());
+    }
+
+    [Fact]
+    public void QuitGameEndsTheProgram()
+    {
+        Program.LoadScene();
+        bool quit = false;
+        UnityEngine.Application.quitting += () => quit = true;
+        Run("click QuitGame");
+        Assert.True(quit);
+    }
 }
