@@ -64,10 +64,15 @@ public class GameTests
 
     static IEnumerable<Control> Controls(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => Controls(c).Prepend(c));
 
-    static void StartGame(int rows, int columns)
+    static string ChoosePicture(int rows, int columns)
     {
         Run("type InputFieldW " + rows, "type InputFieldH " + columns);
-        Choose(Picture(40, 20, ImageFormat.Png));
+        return Choose(Picture(40, 20, ImageFormat.Png));
+    }
+
+    static void StartGame(int rows, int columns)
+    {
+        ChoosePicture(rows, columns);
         Run("click StartGame");
     }
 
@@ -84,8 +89,7 @@ public class GameTests
     public void ChoosePictureCutsItIntoPiecesAndAgainReplacesThem()
     {
         Program.LoadScene();
-        Run("type InputFieldW 2", "type InputFieldH 3");
-        Assert.Contains("图片长宽比是：2", Choose(Picture(40, 20, ImageFormat.Png)));
+        Assert.Contains("图片长宽比是：2", ChoosePicture(2, 3));
         string screen = Program.Screen();
         Assert.Contains("Background scale (1, 1, 0.5)\n", screen);
         Assert.Contains("Item0 at (-3.33, 1.25) shows (0, 0.5) size (0.33, 0.5)\n", screen);
@@ -103,8 +107,7 @@ public class GameTests
     public void ChoosePictureLogsACancelledDialogAndAnEmptyField()
     {
         Program.LoadScene();
-        Run("type InputFieldW 1", "type InputFieldH 2");
-        Choose(Picture(40, 20, ImageFormat.Png));
+        ChoosePicture(1, 2);
         Assert.Contains("请选择图片", Choose("", "Cancel"));
         Assert.Equal(40, GameObject.Find("Background").GetComponent<Renderer>().material.mainTexture.width);
         Run("type InputFieldH");
