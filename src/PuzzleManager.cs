@@ -118,7 +118,7 @@ public class PuzzleManager : MonoBehaviour
         //创建碎片  
         CreatePuzzle();
 
-        chooseFirst = true;
+        chooseFirst = totalNum > 0;
     }
 
     void DestroyPuzzle()
@@ -141,6 +141,10 @@ public class PuzzleManager : MonoBehaviour
     {
         //先获取碎片行列数  
         AcquireInput();
+        if (totalNum == 0)
+        {
+            return;
+        }
 
         ChangeTex();
 
@@ -270,10 +274,12 @@ public class PuzzleManager : MonoBehaviour
             if (puzzleNumW <= 0 || puzzleNumW >= MaxNum)
             {
                 Debug.Log("W输入错误");
+                puzzleNumW = 0;
             }
             if (puzzleNumH <= 0 || puzzleNumH >= MaxNum)
             {
                 Debug.Log("H输入错误");
+                puzzleNumH = 0;
             }
             totalNum = puzzleNumW * puzzleNumH;
 

@@ -59,7 +59,9 @@ public class GameTests
             controls.OfType<Button>().First(b => b.Text == button).PerformClick();
         };
         timer.Start();
-        return Run("click ChoosePicture");
+        string log = Run("click ChoosePicture");
+        timer.Stop();
+        return log;
     }
 
     static IEnumerable<Control> Controls(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => Controls(c).Prepend(c));
@@ -104,7 +106,7 @@ public class GameTests
     }
 
     [Fact]
-    public void ChoosePictureLogsACancelledDialogAndAnEmptyField()
+    public void ChoosePictureLogsACancelledDialogAnEmptyFieldAndABadCount()
     {
         Program.LoadScene();
         ChoosePicture(1, 2);
@@ -112,6 +114,10 @@ public class GameTests
         Assert.Equal(40, GameObject.Find("Background").GetComponent<Renderer>().material.mainTexture.width);
         Run("type InputFieldH");
         Assert.Contains("请输入碎片数量", Choose("", "Cancel"));
+        Run("type InputFieldH 99");
+        Assert.Contains("H输入错误", Choose("", "Cancel"));
+        Assert.Equal(0, Manager.transform.childCount);
+        Assert.Contains("请先选择图片", Run("click StartGame"));
     }
 
     [Fact]
