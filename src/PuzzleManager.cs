@@ -268,8 +268,8 @@ public class PuzzleManager : MonoBehaviour
                 Debug.Log("请输入碎片数量");
                 return;
             }
-            puzzleNumW = int.Parse(inputTextW);
-            puzzleNumH = int.Parse(inputTextH);
+            int.TryParse(inputTextW, out puzzleNumW);
+            int.TryParse(inputTextH, out puzzleNumH);
 
             if (puzzleNumW <= 0 || puzzleNumW >= MaxNum)
             {

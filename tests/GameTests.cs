@@ -118,6 +118,8 @@ public class GameTests
         Assert.Contains("H输入错误", Choose("", "Cancel"));
         Assert.Equal(0, Manager.transform.childCount);
         Assert.Contains("请先选择图片", Run("click StartGame"));
+        Run("type InputFieldW x", "type InputFieldH 2");
+        Assert.Contains("W输入错误", Choose("", "Cancel"));
     }
 
     [Fact]
