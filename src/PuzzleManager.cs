@@ -131,7 +131,7 @@ public class PuzzleManager : MonoBehaviour
         {
             if (puzzlePanelTransform.childCount > 0)
             {
-                DestroyImmediate((puzzlePanelTransform.GetChild(i)).gameObject);
+                DestroyImmediate(puzzlePanelTransform.GetChild(i).gameObject);
             }
         }
     }
@@ -152,8 +152,8 @@ public class PuzzleManager : MonoBehaviour
         backgroundLengthH = _background.transform.localScale.z;
 
         //求取碎片集合的长宽     
-        interval.x = backgroundLengthW / (float)puzzleNumH;
-        interval.y = backgroundLengthH / (float)puzzleNumW;
+        interval.x = backgroundLengthW / puzzleNumH;
+        interval.y = backgroundLengthH / puzzleNumW;
 
         //左上角原点坐标  
         originPoint.x = -((puzzleNumH - 1) * interval.x) / 2;
@@ -229,8 +229,7 @@ public class PuzzleManager : MonoBehaviour
             ImageConversion.LoadImage(texture2D, texByte);
             _background.GetComponent<Renderer>().material.mainTexture = texture2D;
 
-            bool isWth;
-            isWth = texture2D.width > texture2D.height;
+            bool isWth = texture2D.width > texture2D.height;
             float width = texture2D.width, height = texture2D.height;
             float radio = width / height;
             Debug.Log("图片长宽比是：" + radio);
@@ -299,15 +298,11 @@ public class PuzzleManager : MonoBehaviour
             int i = 0;
             while (i < puzzleArray.Length)
             {
-                float randomPX = 0;
-                float randomPY = 0;
-                float randomPX1 = UnityEngine.Random.Range(-randomPos.x, randomPos.x);
-                float randomPY1 = UnityEngine.Random.Range(-randomPos.y + 2, randomPos.y);//+2降低距离使碎片集合大致符合摄像机位置
+                float randomPX = UnityEngine.Random.Range(-randomPos.x, randomPos.x);
+                float randomPY = UnityEngine.Random.Range(-randomPos.y + 2, randomPos.y);//+2降低距离使碎片集合大致符合摄像机位置
 
-                if (randomPX1 <= -5.0f || randomPX1 >= 5.0f)
+                if (randomPX <= -5.0f || randomPX >= 5.0f)
                 {
-                    randomPX = randomPX1;
-                    randomPY = randomPY1;
                     puzzleArray[i++].transform.localPosition = new Vector3(randomPX, randomPY, 0);
                 }
             }
