@@ -229,18 +229,18 @@ public class PuzzleManager : MonoBehaviour
             ImageConversion.LoadImage(texture2D, texByte);
             _background.GetComponent<Renderer>().material.mainTexture = texture2D;
 
-            bool isWth = texture2D.width > texture2D.height;
+            bool isWide = texture2D.width > texture2D.height;
             float width = texture2D.width, height = texture2D.height;
-            float radio = width / height;
-            Debug.Log("图片长宽比是：" + radio);
+            float ratio = width / height;
+            Debug.Log("图片长宽比是：" + ratio);
 
-            if (isWth)
+            if (isWide)
             {
-                _background.transform.localScale = new Vector3(basicSize.x, 1, basicSize.x / radio);
+                _background.transform.localScale = new Vector3(basicSize.x, 1, basicSize.x / ratio);
             }
             else
             {
-                _background.transform.localScale = new Vector3(basicSize.y * radio, 1, basicSize.y);
+                _background.transform.localScale = new Vector3(basicSize.y * ratio, 1, basicSize.y);
 
             }
         }
