@@ -346,7 +346,7 @@ public class PuzzleManager : MonoBehaviour
             PuzzleManager.Instance.TimeCanvas.SetActive(false);
         }
     }
-    //按“为”绪“”继续游戏
+    //按《游戏设置》中的继续游戏
     public void Countinue()
     {
         SetCanvas.SetActive(false);
