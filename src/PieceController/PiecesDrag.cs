@@ -21,12 +21,12 @@ public class PiecesDrag : MonoBehaviour
     {
         if (PuzzleManager.Instance.gameStart)
         {
-            Vector3 ScreenSpace = Camera.main.WorldToScreenPoint(mTransform.position);
-            Vector3 offset = mTransform.position - Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, ScreenSpace.z));
+            Vector3 screenSpace = Camera.main.WorldToScreenPoint(mTransform.position);
+            Vector3 offset = mTransform.position - Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, screenSpace.z));
 
             while (Input.GetMouseButton(0))
             {
-                Vector3 curScreenSpace = new Vector3(Input.mousePosition.x, Input.mousePosition.y, ScreenSpace.z);
+                Vector3 curScreenSpace = new Vector3(Input.mousePosition.x, Input.mousePosition.y, screenSpace.z);
                 Vector3 curPosition = Camera.main.ScreenToWorldPoint(curScreenSpace) + offset;
                 Vector3 changePosition = new Vector3(curPosition.x, curPosition.y, -0.08f);
                 mTransform.position = changePosition;
